@@ -19,7 +19,8 @@ namespace TrollVisualUpgrade
         {
             Log = new ManualLogSource(null);
 
-            _Harmony = Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly());
+            _Harmony = new Harmony(ModName);
+            _Harmony.PatchAll(Assembly.GetExecutingAssembly());
         }
         
         private void OnDestroy()
