@@ -29,6 +29,11 @@ namespace TrollVisualUpgrade
             }
         }
 
+        void Awake()
+        {
+            _instance = this as T;
+        }
+
         public static bool Exists()
         {
             return _instance != null;

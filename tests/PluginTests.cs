@@ -8,6 +8,7 @@ using Xunit;
 // Harmony's patches are global, so these tests run one at a time, each with the plug-in loaded.
 public class PluginTests : IDisposable
 {
+    static readonly AssetBundle game = AssetBundle.LoadFromStream(typeof(Humanoid).Assembly.GetManifestResourceStream("game.xml"));
     readonly GameObject loader = new GameObject("BepInEx_Manager");
 
     public PluginTests() => loader.AddComponent<Plugin>();
@@ -24,5 +25,38 @@ public class PluginTests : IDisposable
         Assert.True(Patched(typeof(Ragdoll), "Start"));
         loader.SendMessage("OnDestroy");
         Assert.False(Patched(typeof(Humanoid), "Start") || Patched(typeof(Humanoid), "OnRagdollCreated") || Patched(typeof(Ragdoll), "Start"));
+    }
+
+    static GameObject Spawn(string prefab) {
+        var creature = UnityEngine.Object.Instantiate(game.LoadAsset<GameObject>(prefab));
+        creature.SendMessage("Start");
+        return creature;
+    }
+
+    [Fact]
+    public void TrollSpawnGetsTheNewBodyAndOthersKeepTheirs() {
+        var troll = Spawn("Troll");
+        var body = troll.transform.Find("Visual/Body").GetComponent<SkinnedMeshRenderer>();
+        var hips = troll.transform.Find("Visual/Armature/Hips");
+        Assert.Equal("TrollReplacementMesh", body.sharedMesh.name);
+        Assert.Equal("TrollReplacementAvatar", troll.GetComponentInChildren<Animator>().avatar.name);
+        Assert.Equal(new[] { "BumpedOpaque", "WindyHair" }, body.materials.Select(material => material.shader.name));
+        Assert.Equal(new[] { hips, hips.Find("Spine"), hips.Find("Spine/Head"), null }, body.bones);
+        Assert.Equal(new Bounds(new Vector3(0, -0.77f, 4.06f), new Vector3(2.18f, 2.83f, 3.98f)), body.localBounds);
+        Assert.False(troll.transform.Find("Visual/Hair").gameObject.activeSelf);
+
+        var goblin = Spawn("Goblin").transform.Find("Visual/Body").GetComponent<SkinnedMeshRenderer>();
+        Assert.Equal(new[] { "GoblinMesh", "GoblinSkin" }, new[] { goblin.sharedMesh.name, goblin.materials[0].name });
+    }
+
+    class Probe : Singleton<Probe> { }
+
+    [Fact]
+    public void MissingResourceIsNullAndSingletonThrowsUntilRecorded() {
+        Assert.Null(EmbeddedAsset.LoadEmbeddedAsset("Assets.Bundles.missing"));
+        Assert.False(Probe.Exists());
+        Assert.Throws<Exception>(() => Probe.instance);
+        var probe = new GameObject().AddComponent<Probe>();
+        Assert.Same(probe, Probe.instance);
     }
 }
