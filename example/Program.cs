@@ -25,6 +25,18 @@ var troll = Spawn("Troll");
 Spawn("Goblin");
 Spawn("Troll");
 
+// The game kills the first troll: its last pose, then the ragdoll that takes its place.
+var trollHead = troll.transform.Find("Visual/Armature/Hips/Spine/Head");
+trollHead.position = new Vector3(1, 2, 3);
+trollHead.rotation = new Quaternion(0, 0.6f, 0, 0.8f);
+var ragdoll = Object.Instantiate(game.LoadAsset<GameObject>("Troll_ragdoll"), troll.transform.position, troll.transform.rotation);
+troll.GetComponent<Humanoid>().OnRagdollCreated(ragdoll.GetComponent<Ragdoll>());
+ragdoll.SendMessage("Start");
+var bodies = (Rigidbody[])HarmonyLib.AccessTools.Field(typeof(Ragdoll), "m_bodies").GetValue(ragdoll.GetComponent<Ragdoll>());
+var head = ragdoll.transform.Find("TrollReplacementRagdoll(Clone)/Armature/Hips/Spine/Head");
+Console.WriteLine($"Troll ragdoll: old body {(ragdoll.transform.Find("Troll_ragdoll").gameObject.activeSelf ? "shows" : "hidden")}, " +
+    $"{bodies.Length} bodies, head at {head.position} turned {head.rotation}");
+
 loader.SendMessage("OnDestroy");
 Console.WriteLine("Plug-in unloaded");
 Spawn("Troll");

@@ -59,4 +59,22 @@ public class PluginTests : IDisposable
         var probe = new GameObject().AddComponent<Probe>();
         Assert.Same(probe, Probe.instance);
     }
+
+    [Fact]
+    public void TrollDeathSwapsTheRagdollWithTheLastPose() {
+        var troll = Spawn("Troll");
+        var head = troll.transform.Find("Visual/Armature/Hips/Spine/Head");
+        head.position = new Vector3(1, 2, 3);
+        head.rotation = new Quaternion(0, 1, 0, 0);
+        var ragdoll = UnityEngine.Object.Instantiate(game.LoadAsset<GameObject>("Troll_ragdoll"));
+        troll.GetComponent<Humanoid>().OnRagdollCreated(ragdoll.GetComponent<Ragdoll>());
+        ragdoll.SendMessage("Start");
+
+        var child = ragdoll.transform.Find("TrollReplacementRagdoll(Clone)");
+        Assert.Equal(child.GetComponentsInChildren<Rigidbody>(), AccessTools.Field(typeof(Ragdoll), "m_bodies").GetValue(ragdoll.GetComponent<Ragdoll>()));
+        var newHead = child.Find("Armature/Hips/Spine/Head");
+        Assert.Equal((head.position, head.rotation), (newHead.position, newHead.rotation));
+        Assert.Equal(default, newHead.Find("Jaw").position);
+        Assert.False(ragdoll.transform.Find("Troll_ragdoll").gameObject.activeSelf);
+    }
 }
