@@ -32,8 +32,8 @@ namespace TrollVisualUpgrade
             trollBodyShader = assetBundle.LoadAsset<Shader>("BumpedOpaque");
             trollHairShader = assetBundle.LoadAsset<Shader>("WindyHair");
 
-            var mats = prefab.GetComponentInChildren<SkinnedMeshRenderer>().materials;
-            var ragdollMats = prefabRagdoll.GetComponentInChildren<SkinnedMeshRenderer>().materials;
+            var mats = prefab.GetComponentInChildren<SkinnedMeshRenderer>().sharedMaterials;
+            var ragdollMats = prefabRagdoll.GetComponentInChildren<SkinnedMeshRenderer>().sharedMaterials;
 
             mats[0].shader = trollBodyShader;
             mats[1].shader = trollHairShader;
@@ -53,7 +53,7 @@ namespace TrollVisualUpgrade
             var newRenderer = instantiatedInstance.transform.Find("BodyLow").GetComponent<SkinnedMeshRenderer>();
             troll.transform.Find("Visual/Armature").localScale = new Vector3(1.0f, 1.0f, 1.0f);
             renderer.sharedMesh = newRenderer.sharedMesh;
-            troll.GetComponentInChildren<Animator>().avatar = instantiatedInstance.GetComponentInChildren<Animator>().avatar;
+            troll.GetComponentInChildren<Animator>().avatar = instantiatedInstance.GetComponentInChildren<Animator>(true).avatar;
 
             // Rebinds the new mesh's bones by name to the troll's own skeleton, so its animation
             // drives the mesh.

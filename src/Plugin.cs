@@ -27,7 +27,7 @@ namespace TrollVisualUpgrade
         {
             if (_Harmony != null)
             {
-                _Harmony.UnpatchAll();
+                _Harmony.UnpatchAll(_Harmony.Id);
             }
         }
     }
@@ -45,7 +45,7 @@ namespace TrollVisualUpgrade
                 // The loader is created on the first troll, and LoadPrefab runs before any swap
                 // reads the prefabs.
                 if (!ModLoader.Exists()) {
-                    Object.Instantiate(new GameObject()).AddComponent<ModLoader>().LoadPrefab();
+                    new GameObject().AddComponent<ModLoader>().LoadPrefab();
                 }
 
                 ModLoader.instance.SwapVisuals(__instance.gameObject);
@@ -93,7 +93,7 @@ namespace TrollVisualUpgrade
             if (__instance.gameObject.name == "Troll_ragdoll(Clone)") {
                 
                 if (!ModLoader.Exists()) {
-                    Object.Instantiate(new GameObject()).AddComponent<ModLoader>().LoadPrefab();
+                    new GameObject().AddComponent<ModLoader>().LoadPrefab();
                 }
                 ModLoader.instance.SwapRagdollVisuals(__instance.gameObject, ref ___m_bodies);
             }

@@ -72,6 +72,7 @@ namespace UnityEngine
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
         public bool activeSelf { get; internal set; } = true;
+        internal bool asset;
 
         public void SetActive(bool value) => activeSelf = value;
 
@@ -89,12 +90,12 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
-        // This object first, then its children depth-first, in order.
-        public T[] GetComponentsInChildren<T>() => Tree().SelectMany(o => o.components.OfType<T>()).ToArray();
+        // This object first, then its children depth-first, in order; inactive ones only when asked.
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(includeInactive).SelectMany(o => o.components.OfType<T>()).ToArray();
 
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
-        IEnumerable<GameObject> Tree() => transform.children.SelectMany(child => child.gameObject.Tree()).Prepend(this);
+        IEnumerable<GameObject> Tree(bool all) => all || activeSelf ? transform.children.SelectMany(child => child.gameObject.Tree(all)).Prepend(this) : [];
 
         public void SendMessage(string method) {
             foreach (var component in components.ToArray()) {
@@ -114,9 +115,8 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
     public class Behaviour : Component { }
@@ -200,7 +200,13 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public Material[] materials;
+        public Material[] sharedMaterials;
+
+        // A prefab asset gives copies, which it does not keep.
+        public Material[] materials {
+            get => gameObject.asset ? Array.ConvertAll(sharedMaterials, material => new Material { name = material.name, shader = material.shader }) : sharedMaterials;
+            set => sharedMaterials = value;
+        }
     }
 
     public class SkinnedMeshRenderer : Renderer
@@ -253,7 +259,7 @@ namespace UnityEngine
         }
 
         static GameObject Build(XElement element, Transform parent, List<Action<GameObject>> settings) {
-            var gameObject = new GameObject(element.Attribute("name").Value);
+            var gameObject = new GameObject(element.Attribute("name").Value) { asset = true };
             gameObject.transform.parent = parent;
             foreach (var child in element.Elements()) {
                 if (child.Name.LocalName == "GameObject") {

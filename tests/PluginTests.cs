@@ -18,13 +18,19 @@ public class PluginTests : IDisposable
     static bool Patched(Type type, string method) =>
         Harmony.GetPatchInfo(AccessTools.Method(type, method))?.Owners.Contains(Plugin.ModName) == true;
 
+    static void OtherMod() { }
+
     [Fact]
     public void LoadPatchesAndUnloadRemoves() {
         Assert.True(Patched(typeof(Humanoid), "Start"));
         Assert.True(Patched(typeof(Humanoid), "OnRagdollCreated"));
         Assert.True(Patched(typeof(Ragdoll), "Start"));
+        var start = AccessTools.Method(typeof(Ragdoll), "Start");
+        new Harmony("OtherMod").Patch(start, new HarmonyMethod(typeof(PluginTests), nameof(OtherMod)));
         loader.SendMessage("OnDestroy");
         Assert.False(Patched(typeof(Humanoid), "Start") || Patched(typeof(Humanoid), "OnRagdollCreated") || Patched(typeof(Ragdoll), "Start"));
+        Assert.Contains("OtherMod", Harmony.GetPatchInfo(start).Owners);
+        new Harmony("OtherMod").UnpatchAll("OtherMod");
     }
 
     static GameObject Spawn(string prefab) {
@@ -35,6 +41,7 @@ public class PluginTests : IDisposable
 
     [Fact]
     public void TrollSpawnGetsTheNewBodyAndOthersKeepTheirs() {
+        Spawn("Troll");
         var troll = Spawn("Troll");
         var body = troll.transform.Find("Visual/Body").GetComponent<SkinnedMeshRenderer>();
         var hips = troll.transform.Find("Visual/Armature/Hips");
