@@ -13,8 +13,6 @@ namespace TrollVisualUpgrade
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
 
-            string[] names = assembly.GetManifestResourceNames();
-
             string resourcePath = assembly.GetName().Name + "." + assetPath;
 
             if (assembly.GetManifestResourceInfo(resourcePath) != null)
