@@ -57,7 +57,7 @@ namespace TrollVisualUpgrade
 
             // Rebinds the new mesh's bones by name to the troll's own skeleton, so its animation
             // drives the mesh.
-            var updater = troll.gameObject.AddComponent<SkinnedMeshUpdater>();
+            var updater = troll.AddComponent<SkinnedMeshUpdater>();
             updater.UpdateMeshRenderer(newRenderer);
             
             // These fixed local bounds replace the old mesh's bounds, which Unity uses for

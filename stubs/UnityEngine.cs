@@ -70,7 +70,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeSelf { get; internal set; } = true;
         internal bool asset;
 
