@@ -74,10 +74,10 @@ namespace TrollVisualUpgrade
         /// Needs the BoneTransformInfo added by RagdollInfoRelayPatch. Without it, reading bones
         /// throws.
         /// </summary>
-        public void SwapRagdollVisuals(GameObject trollRagdoll, ref Rigidbody[] ___m_bodies) {
+        public void SwapRagdollVisuals(GameObject trollRagdoll, ref Rigidbody[] bodies) {
             var newRagdoll = Instantiate(prefabRagdoll, trollRagdoll.transform.position, trollRagdoll.transform.rotation, trollRagdoll.transform);
             // The new child's rigidbodies take the place of the ragdoll's own bodies.
-            ___m_bodies = newRagdoll.GetComponentsInChildren<Rigidbody>();
+            bodies = newRagdoll.GetComponentsInChildren<Rigidbody>();
 
             Dictionary<string, BoneSetupObject> oldRagdollDict = trollRagdoll.GetComponent<BoneTransformInfo>().bones;
 
