@@ -8,7 +8,7 @@ using BepInEx.Logging;
 
 namespace TrollVisualUpgrade
 {
-    [BepInPlugin("Ixlanix.TrollVisualUpgrade", "Troll Visual Upgrade", Version)]
+    [BepInPlugin("Ixlanix.TrollVisualUpgrade", ModName, Version)]
     public class Plugin : BaseUnityPlugin {
         public const string Version = "1.2.0";
         public const string ModName = "Troll Visual Upgrade";
